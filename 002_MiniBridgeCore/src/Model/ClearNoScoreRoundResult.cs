@@ -1,0 +1,18 @@
+namespace MiniBridge.Core.Model
+{
+    public enum ClearNoScoreRoundResult
+    {
+        /// <summary>
+        /// Zero is the default value, so an unset result reads as Unknown.
+        /// </summary>
+        Unknown = 0,
+        Ok, 
+        NotFound, 
+        Forbidden, 
+        ThereIsScore,
+        NewAlreadyRoundStarted,
+        NotAllHandsAreEmpty,
+        GameAborted,
+        GameFinished
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace MiniBridge.Core.Model
+{
+    [Serializable]
+    public class RemotePlayer : Player
+    {
+    }
+}
