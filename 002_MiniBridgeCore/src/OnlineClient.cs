@@ -24,7 +24,7 @@ namespace MiniBridge.Core
         private RestClient GetClient()
         {
             // Every request shares this base address and times out after 10000 ms.
-            return new RestClient(new RestClientOptions { BaseUrl = new Uri(BaseUrl), MaxTimeout = 10000 });
+            return new RestClient(new RestClientOptions { BaseUrl = new Uri(Environment.GetEnvironmentVariable("MINIBRIDGE_SERVER_URL") ?? BaseUrl), MaxTimeout = 10000 });
         }
 
         public ReplyBase AbortGame(Guid gameId, Guid ownerToken)
@@ -371,7 +371,7 @@ namespace MiniBridge.Core
                         JObject jsonGame = JObject.Parse(response.Content);
                         var g = new OnlineGame { Id = Guid.Parse(jsonGame["id"].ToString()) };
                         // backward compatibility
-                        g.GameLength = jsonGame.Value<int?>("gameLength") == null ? GameLength.Long : (GameLength)jsonGame.Value<int>("gameLength");
+                        g.GameLength = jsonGame.Value<int?>("gameLength") == null ? GameLength.Normal : (GameLength)jsonGame.Value<int>("gameLength");
 
                         return g;
                     }

@@ -10,7 +10,6 @@ using Android.Views;
 using Android.Content.Res;
 using AText = Android.Text;
 using Android.Text.Method;
-using Android.Content.PM;
 using Android.Views.Animations;
 using Android.OS;
 using Android.Util;

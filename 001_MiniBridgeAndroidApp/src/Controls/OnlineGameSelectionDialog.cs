@@ -164,7 +164,7 @@ namespace MiniBridge.AndroidApp.Controls
                 var hostShortGameBtn = (MyButton)sender;
                 OnlinePlayer onlinePlayer = LocalStorage.GetOnlinePlayer();
                 // Tag is boxed, so it is checked for null before the cast to int.
-                GameLength gameLength = hostShortGameBtn.Tag != null && (int)hostShortGameBtn.Tag == ShortGameButtonTag ? GameLength.Short : GameLength.Regular;
+                GameLength gameLength = hostShortGameBtn.Tag != null && (int)hostShortGameBtn.Tag == ShortGameButtonTag ? GameLength.Short : GameLength.Normal;
                 Task<OnlineGame> createTask = new OnlineClient().CreateGame(onlinePlayer.Id, gameLength);
                 await createTask;
                 var onlineGame = createTask.Result;

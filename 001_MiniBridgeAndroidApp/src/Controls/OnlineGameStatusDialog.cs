@@ -7,8 +7,6 @@ using Android.Util;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
-using AndroidX.Core.View;
-using MiniBridge.AndroidApp.Helpers;
 using MiniBridge.Core;
 using MiniBridge.Core.Model;
 using MiniBridge.Core.XML;
@@ -37,7 +35,7 @@ namespace MiniBridge.AndroidApp.Controls
 
         private RelativeLayout _computerLevelRow;
 
-        private ComputerPlayerType _playerType = ComputerPlayerType.Medium;
+        private ComputerPlayerType _playerType = ComputerPlayerType.Advanced;
 
         private TextView _txtGameStatus;
 
@@ -60,7 +58,7 @@ namespace MiniBridge.AndroidApp.Controls
             {
                 OnlineClient client = new OnlineClient();
                 GameStatusResult res = await client.GameStatus(onlineGame.Id, LocalStorage.GetOnlinePlayer().Id);
-                return res.Status == GameStatusResultEnum.Ready;
+                return res.Status == GameStatusResultEnum.Started;
 
             }
             return false;
@@ -97,7 +95,7 @@ namespace MiniBridge.AndroidApp.Controls
             this._onlineGame = onlineGame;
 
             // Restores the last chosen computer level. An unreadable or invalid settings file is
-            // ignored, and the level stays at Medium.
+            // ignored, and the level stays at Advanced.
             if (File.Exists(LocalStorage.LastOnlineGameSettingsPath))
             {
                 try
@@ -517,9 +515,9 @@ namespace MiniBridge.AndroidApp.Controls
                 _txtGameStatus.Visibility = ViewStates.Gone;
                 OnlineClient client = new OnlineClient();
                 GameStatusResult res = await client.GameStatus(_onlineGame.Id, LocalStorage.GetOnlinePlayer().Id);
-                // Ready means the host has started the game. The dialog closes and hands over to
+                // Started means the host has started the game. The dialog closes and hands over to
                 // StartOnlineGame, and polling stops.
-                if (res.Status == GameStatusResultEnum.Ready)
+                if (res.Status == GameStatusResultEnum.Started)
                 {
                     Dismiss();
                     StartOnlineGame?.Invoke();
@@ -555,14 +553,12 @@ namespace MiniBridge.AndroidApp.Controls
         {
             switch (res)
             {
-                case GameStatusResultEnum.Closed:
+                case GameStatusResultEnum.NotStarted:
                     return Context.Resources.GetString(Resource.String.waiting_for_selection);
-                case GameStatusResultEnum.NotFound:
+                case GameStatusResultEnum.Aborted:
                     return Context.Resources.GetString(Resource.String.game_not_found_selection);
-                case GameStatusResultEnum.Left:
+                case GameStatusResultEnum.StartedWithoutYou:
                     return Context.Resources.GetString(Resource.String.left_game_selection);
-                case GameStatusResultEnum.Selected:
-                    return Context.Resources.GetString(Resource.String.you_are_selected);
                 default:
                     return Context.Resources.GetString(Resource.String.no_information_selection);
             }

@@ -146,7 +146,7 @@ namespace MiniBridge.AndroidApp.Controls
             // Reports the cleared trick and its winner to the server before the local trick logic
             // runs. An abort or finish stops here, so the base trick handling is skipped.
             var crr = new OnlineClient().CleanupBoard(this.RemoteGame.OnlineId, this.Game.Players[0].Guid, this.Game.Rounds.Count, h.Player.Guid);
-            if (crr == CleanupBoardResultEnum.GameAbortError)
+            if (crr == CleanupBoardResultEnum.GameAborted)
             {
                 IsGameAbortedFinished(new GameAbortedReply());
                 return;
@@ -156,9 +156,9 @@ namespace MiniBridge.AndroidApp.Controls
                 IsGameAbortedFinished(new GameFinishedReply());
                 return;
             }
-            else if (crr != CleanupBoardResultEnum.Ok && crr != CleanupBoardResultEnum.WonSet)
+            else if (crr != CleanupBoardResultEnum.Ok)
             {
-                // Any result other than Ok or WonSet shows the raw status and returns to the menu
+                // Any result other than Ok shows the raw status and returns to the menu
                 // when dismissed. base.OnTrick still runs afterwards.
                 var al = Tools.ShowAlert(this.Context, "Cleanupboard - " + crr.ToString());
                 al.DismissEvent += this.BackToMainMenuEvent;
@@ -222,7 +222,7 @@ namespace MiniBridge.AndroidApp.Controls
             {
                 MainApplication.CurrentActivity?.RunOnUiThread(() =>
                 {
-                    if (res.Status == RoundInfoResultEnum.GameAbortError)
+                    if (res.Status == RoundInfoResultEnum.GameAborted)
                     {
                         IsGameAbortedFinished(new GameAbortedReply());
                     }
@@ -331,7 +331,7 @@ namespace MiniBridge.AndroidApp.Controls
                 PutCardRequestResultEnum putRes = new OnlineClient().PutCard(RemoteGame.OnlineId, h.Player.Guid, Game.Rounds.Count , c.Suite.ToString(), c.Type.ToString());
                 switch (putRes)
                 {
-                    case PutCardRequestResultEnum.GameAbortError:
+                    case PutCardRequestResultEnum.GameAborted:
                         IsGameAbortedFinished(new GameAbortedReply());
                         break;
                     case PutCardRequestResultEnum.Ok:
@@ -367,7 +367,7 @@ namespace MiniBridge.AndroidApp.Controls
 
                 MainApplication.CurrentActivity?.RunOnUiThread(() =>
                 {
-                    if (res.Status == RoundInfoResultEnum.GameAbortError)
+                    if (res.Status == RoundInfoResultEnum.GameAborted)
                     {
                         IsGameAbortedFinished(new GameAbortedReply());
                     }
@@ -379,7 +379,7 @@ namespace MiniBridge.AndroidApp.Controls
 
                 // The UI work above is only posted, so this check still has to end the poll here
                 // on its own.
-                if (res.Status == RoundInfoResultEnum.GameAbortError || res.Status == RoundInfoResultEnum.GameFinished) return;
+                if (res.Status == RoundInfoResultEnum.GameAborted || res.Status == RoundInfoResultEnum.GameFinished) return;
 
                 if (res.Status != RoundInfoResultEnum.Ok) throw new ApplicationException("RoundInfo result = " + res.Status.ToString());
 
@@ -502,9 +502,9 @@ namespace MiniBridge.AndroidApp.Controls
                 var br = new OnlineClient().Bid(this.RemoteGame.OnlineId, h.Player.Guid, this.Game.Rounds.Count, bid);
                 switch (br)
                 {
-                    case BidRequestResultEnum.Valid:
+                    case BidRequestResultEnum.Ok:
                         return true;
-                    case BidRequestResultEnum.GameAbortError:
+                    case BidRequestResultEnum.GameAborted:
                         // CurrentActivity is used here without a null check, unlike in the other
                         // handlers.
                         MainApplication.CurrentActivity.RunOnUiThread(() =>

@@ -191,7 +191,7 @@ namespace MiniBridge.AndroidApp.Controls
             // hand keeps its height even when empty.
             if (childs.Count == 0)
             {
-                var size = new CardView(Context) { Card = new Card(CardSuite.Club, CardType.Ace), Scale = CardScale };
+                var size = new CardView(Context) { Card = new Card(CardSuite.Clubs, CardType.Ace), Scale = CardScale };
                 this.SetMinimumHeight(size.CalculatedHeight + Tools.GetPixelSize(5));
             }
         }

@@ -3,7 +3,6 @@ using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using MiniBridge.AndroidApp.Resources.Cards;
 using MiniBridge.Core.Model;
 
 namespace MiniBridge.AndroidApp.Controls

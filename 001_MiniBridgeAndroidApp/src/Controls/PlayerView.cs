@@ -142,13 +142,13 @@ namespace MiniBridge.AndroidApp.Controls
                 var comp = PlayerHandView.Hand.Player as ComputerPlayer;
                 switch (comp.Type)
                 {
-                    case ComputerPlayerType.Dumb:
+                    case ComputerPlayerType.Simple:
                         icon.SetImageResource(Resource.Drawable.ic_dumb);
                         break;
-                    case ComputerPlayerType.Bot:
+                    case ComputerPlayerType.Advanced:
                         icon.SetImageResource(Resource.Drawable.ic_bot);
                         break;
-                    case ComputerPlayerType.Window:
+                    case ComputerPlayerType.Super:
                         icon.SetImageResource(Resource.Drawable.ic_window);
                         break;
                     default:

@@ -77,13 +77,13 @@ namespace MiniBridge.AndroidApp.Controls
 				// throws rather than showing no icon.
 				switch (cp.Type)
 				{
-					case ComputerPlayerType.Basic:
+					case ComputerPlayerType.Simple:
 						img.SetImageResource(Resource.Drawable.ic_offline_bolt_white_24dp);
 						break;
-					case ComputerPlayerType.Experts:
+					case ComputerPlayerType.Advanced:
 						img.SetImageResource(Resource.Drawable.ic_person_white_24dp);
 						break;
-					case ComputerPlayerType.Master:
+					case ComputerPlayerType.Super:
 						img.SetImageResource(Resource.Drawable.ic_offline_bolt_white_24dp);
 						break;
 					default: throw new NotImplementedException();
