@@ -442,7 +442,9 @@ namespace MiniBridge.Core
                     using (var client = GetClient())
                     {
                         var response = client.Execute(request);
-                        if (response.ErrorException != null)
+                        // RestSharp also sets ErrorException for a completed reply that is not a
+                        // success; only a transport failure throws here.
+                        if (response.ErrorException != null && response.ResponseStatus != ResponseStatus.Completed)
                         {
                             throw response.ErrorException;
                         }
