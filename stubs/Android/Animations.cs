@@ -32,11 +32,28 @@ namespace Android.Views.Animations
         internal bool Started { get; private set; }
         internal bool Canceled { get; private set; }
 
-        /// <summary>Never raised on this device: no time passes, so nothing repeats.</summary>
+        private EventHandler<AnimationRepeatEventArgs> _animationRepeat;
+
+        /// <summary>No time passes on this device: the next repeat of a running animation comes
+        /// when a handler is attached to it. After that repeat a finite one has ended.</summary>
         public event EventHandler<AnimationRepeatEventArgs> AnimationRepeat
         {
-            add { }
-            remove { }
+            add
+            {
+                _animationRepeat += value;
+                if (IsRunning) Android.Host.Device.Post(Repeat);
+            }
+            remove { _animationRepeat -= value; }
+        }
+
+        /// <summary>Started, not cancelled and still repeating: shown as pulsing.</summary>
+        internal bool IsRunning => Started && !Canceled && RepeatCount != 0;
+
+        private void Repeat()
+        {
+            if (!IsRunning) return;
+            _animationRepeat?.Invoke(this, new AnimationRepeatEventArgs(this));
+            if (RepeatCount != Infinite) Canceled = true;
         }
 
         internal void MarkStarted()

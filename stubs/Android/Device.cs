@@ -458,6 +458,7 @@ namespace Android.Host
                     }
                     sb.Append(label);
                     if (v.Selected) sb.Append(" (selected)");
+                    if (v.Animation != null && v.Animation.IsRunning && v.Animation.RepeatCount == global::Android.Views.Animations.Animation.Infinite) sb.Append(" (pulsing)");
                     if (!v.Enabled) sb.Append(" (disabled)");
                     sb.AppendLine();
                 }

@@ -49,7 +49,7 @@ namespace MiniBridge.AndroidApp.Controls
 
         public int Margin => Tools.GetPixelSize(5);
 
-        public new int Padding => Tools.GetPixelSize(5);
+        public int Padding => Tools.GetPixelSize(5);
 
         public Action<CardView> OnCardClick { get; set; }
 
