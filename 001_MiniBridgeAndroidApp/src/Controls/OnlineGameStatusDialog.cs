@@ -584,6 +584,7 @@ namespace MiniBridge.AndroidApp.Controls
                     _loadingImage.Animation.Cancel();
 
                     UpdatePlayersList(players, _playerScrollView);
+                    UpdatePlayerSelectionStatus();
 
                     await Task.Run(() => { Task.Delay(3000).Wait(); });
                     StartPollingOwnerGameStatus();
