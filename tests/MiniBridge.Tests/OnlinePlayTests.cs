@@ -79,9 +79,9 @@ namespace MiniBridge.Tests
         }
 
         /// <summary>The joiner bids 0 (1 when last and 0 would make the total 1) once the bidders before it have bid.</summary>
-        private async Task JoinerBids(OnlineGame game, Guid joiner)
+        private async Task JoinerBids(OnlineGame game, Guid joiner, int roundIndex)
         {
-            var info = await c.RoundInfo(game.Id, joiner, 1);
+            var info = await c.RoundInfo(game.Id, joiner, roundIndex);
             if (info.Status != RoundInfoResultEnum.Ok) return;
             var players = JObject.Parse(info.JsonData)["players"].Values().ToList();
             var round = new Round { CurrentStartPlayerIndex = (int)JObject.Parse(info.JsonData)["startPosition"], Hands = players.Select(_ => new Hand()).ToList() };
@@ -89,21 +89,21 @@ namespace MiniBridge.Tests
             var seat = players.FindIndex(p => Guid.Parse((string)p["playerId"]) == joiner);
             var order = round.GetPlayerPlayOrderIndex(seat);
             if (bids[seat] == null && Enumerable.Range(0, order).All(i => bids[round.GetPlayerIndex(i)] != null))
-                Assert.Equal(BidRequestResultEnum.Ok, c.Bid(game.Id, joiner, 1, order == 3 && bids.Sum() == 1 ? 1 : 0));
+                Assert.Equal(BidRequestResultEnum.Ok, c.Bid(game.Id, joiner, roundIndex, order == 3 && bids.Sum() == 1 ? 1 : 0));
         }
 
         /// <summary>
-        /// Round 1's bids: the joiner bids on its turn, the host taps its first allowed bid. Ends at the
+        /// A 1-card round's bids (round 1 unless given): the joiner bids on its turn, the host taps its first allowed bid. Ends at the
         /// host's bid dialog when stopAtHostBid, else when the game view is on top; returns the host's bid.
         /// </summary>
-        private async Task<int?> Bids(OnlineGame game, Guid joiner, bool stopAtHostBid)
+        private async Task<int?> Bids(OnlineGame game, Guid joiner, bool stopAtHostBid, int roundIndex = 1)
         {
             int? hostBid = null;
             for (var end = DateTime.UtcNow.AddSeconds(20); ; await Task.Delay(100))
             {
                 var screen = Device.Screen();
                 Assert.True(DateTime.UtcNow < end, "The bids did not end:\n" + screen + string.Join("\n", Device.Printed));
-                if (screen.StartsWith("== MainActivity ==") && screen.Contains("Round 1 - 1 cards")) return hostBid;
+                if (screen.StartsWith("== MainActivity ==") && screen.Contains($"Round {roundIndex} - 1 cards")) return hostBid;
                 if (screen.StartsWith("== dialog: Choose your bid =="))
                 {
                     if (stopAtHostBid) return null;
@@ -112,7 +112,7 @@ namespace MiniBridge.Tests
                     Device.Tap(line.Substring(1, line.IndexOf(']') - 1));
                     while (Device.Screen().StartsWith("== dialog: Choose your bid ==")) Thread.Sleep(50);
                 }
-                await JoinerBids(game, joiner);
+                await JoinerBids(game, joiner, roundIndex);
             }
         }
 
@@ -176,6 +176,39 @@ namespace MiniBridge.Tests
             var host = (await c.GameStatus(game.Id, joiner)).Players.First(p => p.Position == 0).Id;
             var info = JObject.Parse((await c.RoundInfo(game.Id, joiner, 1)).JsonData);
             Assert.Equal(hostBid, (int?)info["players"].Values().Single(p => Guid.Parse((string)p["playerId"]) == host)["bid"]);
+        }
+
+        [Fact]
+        public async Task TheLastRoundOfAShortGameTakesTheJoinersBidFromTheServer()
+        {
+            var (data, game, joiner) = await StartedGame();
+            await Bids(game, joiner, stopAtHostBid: true);
+            Device.Back();
+            See("Play online");
+            // The stored play moved on to the end of round 9: every hand played out, each bid 0 made.
+            var path = Path.Combine(FilesFolder(data), "LastOnlineGame.xml");
+            var stored = XmlConvert.DeserializeObject<Game>(File.ReadAllText(path));
+            stored.Rounds = Enumerable.Range(1, 9).Select(i =>
+            {
+                var r = new Round(i, stored.Players.Select(p => new Hand { Player = p }).ToList(), Deck.Create(), i % 4, GameLength.Short);
+                r.Hands.ForEach(h => { h.Cards.Clear(); h.Bid = 0; });
+                return r;
+            }).ToList();
+            stored.StartingPlayerIndex = 0;
+            File.WriteAllText(path, XmlConvert.SerializeObject(stored));
+            Device.Tap("Play online");
+            See("Resume");
+            Device.Tap("Resume");
+            await Bids(game, joiner, stopAtHostBid: false, roundIndex: 10);
+            int? joinerBid = null;
+            Assert.True(await Until(async () =>
+            {
+                await JoinerBids(game, joiner, 10);
+                joinerBid = (int?)JObject.Parse((await c.RoundInfo(game.Id, joiner, 10)).JsonData)["players"].Values()
+                    .Single(p => Guid.Parse((string)p["playerId"]) == joiner)["bid"];
+                return joinerBid != null;
+            }));
+            See($"Joiner\n{joinerBid}\n");
         }
     }
 }

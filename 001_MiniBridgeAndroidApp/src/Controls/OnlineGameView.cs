@@ -189,9 +189,8 @@ namespace MiniBridge.AndroidApp.Controls
             if (res.Status == RoundInfoResultEnum.Ok)
             {
                 Round nr = new Round(g.GameLength);
-                // Uses the local round count plus one, not the roundIndex argument. With 3 local
-                // rounds, the card count is taken for index 4.
-                nr.StartCardCount = nr.GetStartCardCountOnRoundIndex(g.Rounds.Count + 1);
+                // The card count of the round that was asked for.
+                nr.StartCardCount = nr.GetStartCardCountOnRoundIndex(roundIndex);
                 JObject o = JObject.Parse(res.JsonData);
                 nr.CurrentStartPlayerIndex = o["startPosition"].Value<int>();
                 nr.CurrentActiveHandIndex = o["currentStartPosition"].Value<int>();
