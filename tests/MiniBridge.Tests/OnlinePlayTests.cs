@@ -92,9 +92,15 @@ namespace MiniBridge.Tests
                 Assert.Equal(BidRequestResultEnum.Ok, c.Bid(game.Id, joiner, roundIndex, order == 3 && bids.Sum() == 1 ? 1 : 0));
         }
 
+        /// <summary>The player's bid in the round as the server holds it.</summary>
+        private async Task<int?> ServerBid(OnlineGame game, Guid player, int roundIndex)
+            => (int?)JObject.Parse((await c.RoundInfo(game.Id, player, roundIndex)).JsonData)["players"].Values()
+                .Single(p => Guid.Parse((string)p["playerId"]) == player)["bid"];
+
         /// <summary>
-        /// A 1-card round's bids (round 1 unless given): the joiner bids on its turn, the host taps its first allowed bid. Ends at the
-        /// host's bid dialog when stopAtHostBid, else when the game view is on top; returns the host's bid.
+        /// A 1-card round's bids (round 1 unless given): the joiner bids on its turn, the host taps its
+        /// first allowed bid. Ends at the host's bid dialog when stopAtHostBid, else when the game view
+        /// is on top; returns the host's bid.
         /// </summary>
         private async Task<int?> Bids(OnlineGame game, Guid joiner, bool stopAtHostBid, int roundIndex = 1)
         {
@@ -174,8 +180,7 @@ namespace MiniBridge.Tests
             Device.Tap("Resume");
             var hostBid = await Bids(game, joiner, stopAtHostBid: false);
             var host = (await c.GameStatus(game.Id, joiner)).Players.First(p => p.Position == 0).Id;
-            var info = JObject.Parse((await c.RoundInfo(game.Id, joiner, 1)).JsonData);
-            Assert.Equal(hostBid, (int?)info["players"].Values().Single(p => Guid.Parse((string)p["playerId"]) == host)["bid"]);
+            Assert.Equal(hostBid, await ServerBid(game, host, 1));
         }
 
         [Fact]
@@ -190,11 +195,10 @@ namespace MiniBridge.Tests
             var stored = XmlConvert.DeserializeObject<Game>(File.ReadAllText(path));
             stored.Rounds = Enumerable.Range(1, 9).Select(i =>
             {
-                var r = new Round(i, stored.Players.Select(p => new Hand { Player = p }).ToList(), Deck.Create(), i % 4, GameLength.Short);
+                var r = new Round(i, stored.Players.Select(p => new Hand { Player = p }).ToList(), Deck.Create(), 0, GameLength.Short);
                 r.Hands.ForEach(h => { h.Cards.Clear(); h.Bid = 0; });
                 return r;
             }).ToList();
-            stored.StartingPlayerIndex = 0;
             File.WriteAllText(path, XmlConvert.SerializeObject(stored));
             Device.Tap("Play online");
             See("Resume");
@@ -204,9 +208,7 @@ namespace MiniBridge.Tests
             Assert.True(await Until(async () =>
             {
                 await JoinerBids(game, joiner, 10);
-                joinerBid = (int?)JObject.Parse((await c.RoundInfo(game.Id, joiner, 10)).JsonData)["players"].Values()
-                    .Single(p => Guid.Parse((string)p["playerId"]) == joiner)["bid"];
-                return joinerBid != null;
+                return (joinerBid = await ServerBid(game, joiner, 10)) != null;
             }));
             See($"Joiner\n{joinerBid}\n");
         }
