@@ -111,5 +111,19 @@ namespace MiniBridge.Tests
             Device.Tap("A♠");
             AppKit.See("Next trick");
         }
+
+        [Fact]
+        public void TheBoardOfAGameLeftForTheMenuTakesNoMoreCards()
+        {
+            StartWithStoredGame(0, new[] { 1, 0, 1, 1 });
+            AppKit.See("[image: ic_human] (pulsing)");
+            Device.ClearPrinted();
+
+            Device.Tap("A♠");
+            Device.Back();
+            AppKit.See("Start game");
+            System.Threading.Thread.Sleep(2000);
+            Assert.Single(Device.Printed, x => x == "sound: CardOnBoard" || x == "sound: TrumpCard");
+        }
     }
 }

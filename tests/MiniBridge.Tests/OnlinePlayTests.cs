@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.Host;
@@ -133,6 +135,35 @@ namespace MiniBridge.Tests
             Assert.True(await Until(async () => (info = await c.RoundInfo(game.Id, joiner, 1)).Status == RoundInfoResultEnum.Ok));
             Assert.All(JObject.Parse(info.JsonData)["players"].Values(), p => Assert.Single(p["hand"].Values()));
             await Bids(game, joiner, stopAtHostBid: false);
+        }
+
+        [Fact]
+        public async Task AServerThatStopsAnsweringWhileTheHostWaitsForABidSendsItToTheMenu()
+        {
+            await StartedGame();
+            for (var end = DateTime.UtcNow.AddSeconds(20); !Device.Screen().Contains("Waiting for Joiner's bid"); await Task.Delay(100))
+            {
+                Assert.True(DateTime.UtcNow < end, "No wait for the joiner's bid:\n" + Device.Screen());
+                var screen = Device.Screen();
+                if (screen.StartsWith("== dialog: Choose your bid =="))
+                    Device.Tap(screen.Split('\n').First(l => l.StartsWith("[") && !l.Contains("disabled")).Split(']')[0].TrimStart('['));
+            }
+            await Task.Delay(3500); // past the closed status dialog's last poll, 3 s after the start
+            var closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            var port = ((IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            Environment.SetEnvironmentVariable("MINIBRIDGE_SERVER_URL", $"http://127.0.0.1:{port}/minibridge");
+            try
+            {
+                See("The game server could not be reached");
+            }
+            finally
+            {
+                GameServerHost.Start();
+            }
+            Device.Back();
+            See("Play online");
         }
 
         [Fact]

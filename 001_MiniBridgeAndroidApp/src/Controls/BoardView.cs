@@ -42,6 +42,14 @@ namespace MiniBridge.AndroidApp.Controls
 			_round.OnBoardChanged -= BoardChanged;
 		}
 
+		// The round outlives a discarded view and keeps it reachable, so the handler goes when the
+		// view leaves its window.
+		protected override void OnDetachedFromWindow()
+		{
+			_round.OnBoardChanged -= BoardChanged;
+			base.OnDetachedFromWindow();
+		}
+
 		private void BoardChanged(Round r)
 		{
 			UpdateBoardView();

@@ -159,10 +159,10 @@ namespace MiniBridge.AndroidApp.Controls
 			p.AddRule(LayoutRules.AlignParentRight);
 
 			((Android.App.Activity)Context).RegisterForContextMenu(menu);
-			menu.Click += (e, s) =>
+			menu.Click += async (e, s) =>
 			{
 				SoundPlayer.PlayButtonClick();
-				Task.Delay(100);
+				await Task.Delay(100);
 				((Android.App.Activity)Context).OpenContextMenu(menu);
 			};
 

@@ -150,8 +150,8 @@ namespace MiniBridge.AndroidApp.Controls
         }
 
         /// <summary>
-        /// Saves the current background on press so release restores it, which keeps a highlight
-        /// after the press. A cancelled gesture never sees Up and keeps the pressed look.
+        /// Saves the current background on press so release, or a cancelled gesture, restores it,
+        /// which keeps a highlight after the press.
         /// </summary>
         public override bool OnTouchEvent(MotionEvent? e)
         {
@@ -163,7 +163,7 @@ namespace MiniBridge.AndroidApp.Controls
                     this.Background = this.ClickBackground;
                     this.Invalidate();
                 }
-                else if (e.Action == MotionEventActions.Up)
+                else if (e.Action == MotionEventActions.Up || e.Action == MotionEventActions.Cancel)
                 {
                     this.Background = _beforeClick;
                     this.Invalidate();

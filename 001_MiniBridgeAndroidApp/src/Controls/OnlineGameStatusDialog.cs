@@ -504,7 +504,7 @@ namespace MiniBridge.AndroidApp.Controls
         /// <summary>
         /// Asks once for the joiner's game status. Unless stopped, it waits three seconds and calls
         /// itself again, so there is at most one request at a time. The stop flag is only checked
-        /// after the await, so one request may still finish after Dismiss.
+        /// after the await, so a request that finishes after Dismiss is dropped.
         /// </summary>
         private async void StartPollingJoinedGameStatus()
         {
@@ -517,7 +517,7 @@ namespace MiniBridge.AndroidApp.Controls
                 GameStatusResult res = await client.GameStatus(_onlineGame.Id, LocalStorage.GetOnlinePlayer().Id);
                 // Started means the host has started the game. The dialog closes and hands over to
                 // StartOnlineGame, and polling stops.
-                if (res.Status == GameStatusResultEnum.Started)
+                if (res.Status == GameStatusResultEnum.Started && !_stopPollingJoinedGameStatus)
                 {
                     Dismiss();
                     StartOnlineGame?.Invoke();

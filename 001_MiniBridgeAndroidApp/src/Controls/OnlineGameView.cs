@@ -122,9 +122,15 @@ namespace MiniBridge.AndroidApp.Controls
                             catch (Exception ex)
                             {
                                 Android.Util.Log.Error("ExtraBidCheck", ex.Message + " " + ex.StackTrace);
-                                // Rethrowing ends the background task. Nothing observes the task,
-                                // so the error is only logged.
-                                throw ex;
+                                // Ends the poll and returns to the menu with a server error, unless
+                                // an abort or finish, or leaving the view, already ended the game.
+                                MainApplication.CurrentActivity?.RunOnUiThread(() =>
+                                {
+                                    if (RemoteGame.Abandoned) return;
+                                    this.BackToMainMenuEvent(this, EventArgs.Empty);
+                                    Tools.ShowServerError(this.Context);
+                                });
+                                return;
                             }
                         }
                     }
@@ -251,8 +257,10 @@ namespace MiniBridge.AndroidApp.Controls
 
         protected override async void NewRound(Game g, Round r)
         {
-            // Rounds created after construction also need the server-side bid check.
+            // Rounds created after construction also need the server-side bid check and the
+            // refresh after a bid.
             r.PreBidSet = PreBidSet;
+            r.AfterBidSet = AfterBidSet;
             // Only the hosting device announces a new round to the server. Other devices receive
             // rounds through GetRemoteRound.
             if (RemoteGame.Hosted)
@@ -262,8 +270,7 @@ namespace MiniBridge.AndroidApp.Controls
                 try
                 {
                     var res = await Task.Run(() => { return new OnlineClient().StartRound(RemoteGame.OnlineId, RemoteGame.OwnerToken.Value, o); });
-                    // On an abort or finish, base.NewRound is skipped. After a server error it
-                    // still runs, even though the main menu has already been requested.
+                    // On an abort, a finish or a server error, base.NewRound is skipped.
                     if (IsGameAbortedFinished(res)) return;
                     else if (!(res is OkReply)) throw new ApplicationException("StartRound status code " + res.StatusCode.ToString());
                 }
@@ -272,6 +279,7 @@ namespace MiniBridge.AndroidApp.Controls
                     Android.Util.Log.Error("NewRound.StartRound", ex.Message + " " + ex.StackTrace);
                     this.BackToMainMenuEvent(this, EventArgs.Empty);
                     Tools.ShowServerError(this.Context);
+                    return;
                 }
                 finally
                 {

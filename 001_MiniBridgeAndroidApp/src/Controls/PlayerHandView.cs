@@ -45,8 +45,8 @@ namespace MiniBridge.AndroidApp.Controls
                 Orientation = Orientation.Vertical;
             }
             _hand = hand;
-            // The constructor subscribes here and only the finalizer unsubscribes, so the hand
-            // keeps this view alive while the hand lives.
+            // The constructor subscribes here; leaving the window unsubscribes, so a discarded
+            // view is no longer kept alive and updated by the hand.
             _hand.CardsChanged += UpdateView;
             UpdateView(_hand);            
         }
@@ -207,6 +207,12 @@ namespace MiniBridge.AndroidApp.Controls
         ~PlayerHandView()
         {
             _hand.CardsChanged -= UpdateView;
+        }
+
+        protected override void OnDetachedFromWindow()
+        {
+            _hand.CardsChanged -= UpdateView;
+            base.OnDetachedFromWindow();
         }
 
         /// <summary>

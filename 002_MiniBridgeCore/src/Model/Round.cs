@@ -136,7 +136,7 @@ namespace MiniBridge.Core.Model
                     }
                 case GameLength.Normal:
                     // A normal game rises 1 to 13, holds 13 for rounds 14 to 16, then falls. With
-                    // a length of 29, round 17 gives 29 - 16 = 13, and round 29 gives 1.
+                    // a length of 28, round 17 gives 28 - 16 = 12, and round 28 gives 1.
                     if (idx <= 13) return idx;
                     if (idx <= 16) return 13;
                     return (int)_gameLength - (idx - 1);
