@@ -115,13 +115,19 @@ namespace MiniBridge.Tests
                 if (screen.StartsWith("== dialog: Choose your bid =="))
                 {
                     if (stopAtHostBid) return null;
-                    var line = screen.Split('\n').First(l => l.StartsWith("[") && !l.Contains("disabled"));
-                    hostBid = int.Parse(line.Substring(line.IndexOf(']') + 1));
-                    Device.Tap(line.Substring(1, line.IndexOf(']') - 1));
-                    while (Device.Screen().StartsWith("== dialog: Choose your bid ==")) Thread.Sleep(50);
+                    hostBid = TapFirstAllowedBid(screen);
                 }
                 await JoinerBids(game, joiner, roundIndex);
             }
+        }
+
+        /// <summary>In the host's bid dialog: taps the first allowed bid, waits for the dialog to close, returns the bid.</summary>
+        private static int TapFirstAllowedBid(string screen)
+        {
+            var line = screen.Split('\n').First(l => l.StartsWith("[") && !l.Contains("disabled"));
+            Device.Tap(line.Substring(1, line.IndexOf(']') - 1));
+            while (Device.Screen().StartsWith("== dialog: Choose your bid ==")) Thread.Sleep(50);
+            return int.Parse(line.Substring(line.IndexOf(']') + 1));
         }
 
         [Fact]
@@ -143,10 +149,9 @@ namespace MiniBridge.Tests
             await StartedGame();
             for (var end = DateTime.UtcNow.AddSeconds(20); !Device.Screen().Contains("Waiting for Joiner's bid"); await Task.Delay(100))
             {
-                Assert.True(DateTime.UtcNow < end, "No wait for the joiner's bid:\n" + Device.Screen());
                 var screen = Device.Screen();
-                if (screen.StartsWith("== dialog: Choose your bid =="))
-                    Device.Tap(screen.Split('\n').First(l => l.StartsWith("[") && !l.Contains("disabled")).Split(']')[0].TrimStart('['));
+                Assert.True(DateTime.UtcNow < end, "No wait for the joiner's bid:\n" + screen);
+                if (screen.StartsWith("== dialog: Choose your bid ==")) TapFirstAllowedBid(screen);
             }
             await Task.Delay(3500); // past the closed status dialog's last poll, 3 s after the start
             var closed = new TcpListener(IPAddress.Loopback, 0);
