@@ -1,6 +1,6 @@
 // Stand-in for the MiniBridge game's online server. It is not the real server: a small ASP.NET Core
 // minimal API that keeps players, games, seats and rounds in memory, listens on 127.0.0.1 only and
-// answers the routes, status codes and JSON that 002_MiniBridgeCore/src/OnlineClient.cs reads.
+// answers the routes, status codes and JSON that MiniBridge.Core/src/OnlineClient.cs reads.
 //   dotnet run --project stubs/GameServer -- --urls http://127.0.0.1:5080
 // Clients reach it with MINIBRIDGE_SERVER_URL=http://127.0.0.1:5080/minibridge; every route is also
 // served at the root. Tests start it in-process with GameServerApp.Build(args).
