@@ -83,7 +83,7 @@ namespace MiniBridge.AndroidApp
 			return px;
 		}
 
-		public static AlertDialog GetPleasetWait(Context c, string extraText = null, bool noDim = true, bool cancelable = false)
+		public static AlertDialog GetPleaseWait(Context c, string extraText = null, bool noDim = true, bool cancelable = false)
 		{
 			string text = c.Resources.GetString(Resource.String.PleaseWait);
 			if (extraText != null)

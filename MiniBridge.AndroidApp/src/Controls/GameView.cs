@@ -159,7 +159,7 @@ namespace MiniBridge.AndroidApp.Controls
 			p.AddRule(LayoutRules.AlignParentRight);
 
 			((Android.App.Activity)Context).RegisterForContextMenu(menu);
-			menu.Click += async (e, s) =>
+			menu.Click += async (s, e) =>
 			{
 				SoundPlayer.PlayButtonClick();
 				await Task.Delay(100);
@@ -188,13 +188,13 @@ namespace MiniBridge.AndroidApp.Controls
 			int padding = Tools.GetPixelSize(10);
 			ll.SetPadding(padding, padding, padding, padding);
 
-			var tb1 = new MyTextView(Context);
-			tb1.SetSingleLine();
-			tb1.Text = Resources.GetString(AndroidApp.Resource.String.Trump);
-			tb1.SetTextSize(Android.Util.ComplexUnitType.Px, Tools.GetPixelSize(38));
-			tb1.SetTypeface(null, TypefaceStyle.Bold);
-			tb1.Gravity = GravityFlags.Center;
-			tb1.LayoutParameters = new LinearLayout.LayoutParams(-1, -2) { Gravity = GravityFlags.Center };
+			var trumpTitle = new MyTextView(Context);
+			trumpTitle.SetSingleLine();
+			trumpTitle.Text = Resources.GetString(AndroidApp.Resource.String.Trump);
+			trumpTitle.SetTextSize(Android.Util.ComplexUnitType.Px, Tools.GetPixelSize(38));
+			trumpTitle.SetTypeface(null, TypefaceStyle.Bold);
+			trumpTitle.Gravity = GravityFlags.Center;
+			trumpTitle.LayoutParameters = new LinearLayout.LayoutParams(-1, -2) { Gravity = GravityFlags.Center };
 
 			View v = null;
 			var c = new CardView(Context) { Scale = 110 };
@@ -235,7 +235,7 @@ namespace MiniBridge.AndroidApp.Controls
 				}
 			}
 
-			ll.AddView(tb1);
+			ll.AddView(trumpTitle);
 			var rl = new RelativeLayout(Context);
 			((RelativeLayout.LayoutParams)v.LayoutParameters).AddRule(LayoutRules.CenterHorizontal);
 			ll.AddView(rl);
@@ -480,14 +480,14 @@ namespace MiniBridge.AndroidApp.Controls
 		{
 			public PlayerIconScaleAnimation(float fromX, float toX, float fromY, float toY, [GeneratedEnum] Dimension pivotXType, float pivotXValue, [GeneratedEnum] Dimension pivotYType, float pivotYValue) : base(fromX, toX, fromY, toY, pivotXType, pivotXValue, pivotYType, pivotYValue)
 			{
-				AnimationRepeat += MyScaleAnimation_AnimationRepeat;
+				AnimationRepeat += PlayerIconScaleAnimation_AnimationRepeat;
 			}
 
 			public int RunRepeatCount { get; private set; }
 
 			public bool StopRepeatCount { get; set; } = false;
 
-			private void MyScaleAnimation_AnimationRepeat(object sender, AnimationRepeatEventArgs e)
+			private void PlayerIconScaleAnimation_AnimationRepeat(object sender, AnimationRepeatEventArgs e)
 			{
 				if (!StopRepeatCount)
 					RunRepeatCount++;
@@ -556,7 +556,7 @@ namespace MiniBridge.AndroidApp.Controls
                 if (PlayerViews.Sum(x => x.PlayerHandView.Hand.Score) == 0)
                 {
 					tv.Text = Resources.GetString(AndroidApp.Resource.String.ItsTollerance);
-					tv.Click += (e, s) =>
+					tv.Click += (s, e) =>
 					{
 						try
 						{
@@ -575,7 +575,7 @@ namespace MiniBridge.AndroidApp.Controls
                 }
 				else
 				{
-					tv.Click += (e, s) =>
+					tv.Click += (s, e) =>
 					{ Game.StartRound(); };
 				}
 			}
@@ -583,7 +583,7 @@ namespace MiniBridge.AndroidApp.Controls
 			{
 				tv.Text = Resources.GetString(AndroidApp.Resource.String.ItsTrickOver);
 				// The result button stays until it is tapped, and the next trick starts only then.
-				tv.Click += (e, s) =>
+				tv.Click += (s, e) =>
 				{
 					_centerBottomPlaceHolder.RemoveView(tv);
 					NextRoundStep(r);
@@ -594,12 +594,12 @@ namespace MiniBridge.AndroidApp.Controls
         public static Animation ScaleAnimation(View v, float startScale, float endScale, Action<Animation> a)
         {
             // Pivots at 0.5 of the view's own size, so it scales about its centre.
-            var a2 = new PlayerIconScaleAnimation(startScale, endScale, startScale, endScale, Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f);
+            var animation = new PlayerIconScaleAnimation(startScale, endScale, startScale, endScale, Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f);
             if (a != null)
-                a(a2);
+                a(animation);
 
-            v.StartAnimation(a2);
-			return a2;
+            v.StartAnimation(animation);
+			return animation;
         }
 
         private void AnimateTrickHand(Hand h)

@@ -55,14 +55,14 @@ namespace MiniBridge.AndroidApp.Controls
             // last. It is the value that would make the bid total equal the card count, e.g. 5
             // cards with bids 1, 2, 0 forbids 2. If the three bids already exceed the card count,
             // no value can hit it and nothing is disabled.
-            int? lastRoundValid = null;
+            int? forbiddenBid = null;
             if (Round.BidsList.Count == 3)
             {
 
                 var bidSum = Round.BidsList.Sum(x => x);
                 if (bidSum <= Round.StartCardCount)
                 {
-                    lastRoundValid = Round.StartCardCount - Round.BidsList.Sum(x => x);
+                    forbiddenBid = Round.StartCardCount - Round.BidsList.Sum(x => x);
                 }
             }
             var trainerBid = this.GetTrainerBid(Round, Hand);
@@ -91,7 +91,7 @@ namespace MiniBridge.AndroidApp.Controls
                 // background.
                 AnimateTrainerSuggestion(trainerBid, btnSelection);
 
-                if (j == lastRoundValid)
+                if (j == forbiddenBid)
                 {
                     btnSelection.Enabled = false;
                 }

@@ -61,7 +61,7 @@ namespace MiniBridge.AndroidApp.Controls
                 _gamesList.AddView(GetTextView(Context.Resources.GetString(Resource.String.join_game_none)));
                 return;
             }
-            var wait = Tools.GetPleasetWait(Context);
+            var wait = Tools.GetPleaseWait(Context);
             try
             {
                 var games = await new OnlineClient().GetGamesByJoinToken(code);
@@ -91,7 +91,7 @@ namespace MiniBridge.AndroidApp.Controls
 
         private async void JoinGame(AvailableOnlineGame game)
         {
-            var wait = Tools.GetPleasetWait(Context);
+            var wait = Tools.GetPleaseWait(Context);
             try
             {
                 if (!await new OnlineClient().JoinGame(game.Id, LocalStorage.GetOnlinePlayer().Id))

@@ -193,7 +193,7 @@ namespace MiniBridge.AndroidApp.Controls
                 var og = LocalStorage.GetOnlineGame();
                 if (og != null)
                 {
-                    var p = Tools.GetPleasetWait(Context, cancelable: false);
+                    var p = Tools.GetPleaseWait(Context, cancelable: false);
                     try
                     {
                         var client = new Core.OnlineClient();
@@ -295,7 +295,7 @@ namespace MiniBridge.AndroidApp.Controls
 
             if (op != null && op.Nickname == nickname)
             {
-                var p = Tools.GetPleasetWait(Context, cancelable: false);
+                var p = Tools.GetPleaseWait(Context, cancelable: false);
                 try
                 {
                     var client = new Core.OnlineClient();
@@ -322,7 +322,7 @@ namespace MiniBridge.AndroidApp.Controls
                     p.Dismiss();
                 }
             }
-            var progress = Tools.GetPleasetWait(Context, cancelable: false);
+            var progress = Tools.GetPleaseWait(Context, cancelable: false);
             try
             {
                 var client = new Core.OnlineClient();

@@ -158,13 +158,13 @@ namespace MiniBridge.AndroidApp.Controls
         /// </summary>
         private async void btnHostGameClick(object sender, EventArgs e)
         {
-            var dialog = Tools.GetPleasetWait(base.Context);
+            var dialog = Tools.GetPleaseWait(base.Context);
             try
             {
-                var hostShortGameBtn = (MyButton)sender;
+                var hostGameBtn = (MyButton)sender;
                 OnlinePlayer onlinePlayer = LocalStorage.GetOnlinePlayer();
                 // Tag is boxed, so it is checked for null before the cast to int.
-                GameLength gameLength = hostShortGameBtn.Tag != null && (int)hostShortGameBtn.Tag == ShortGameButtonTag ? GameLength.Short : GameLength.Normal;
+                GameLength gameLength = hostGameBtn.Tag != null && (int)hostGameBtn.Tag == ShortGameButtonTag ? GameLength.Short : GameLength.Normal;
                 Task<OnlineGame> createTask = new OnlineClient().CreateGame(onlinePlayer.Id, gameLength);
                 await createTask;
                 var onlineGame = createTask.Result;

@@ -225,7 +225,7 @@ namespace MiniBridge.AndroidApp.Controls
                 // The flag must be cleared before polling starts, because the loop stops as soon
                 // as it sees the flag set.
                 _stopPollingJoinedPlayers = false;
-                StartPollingOwnerGameStatus();
+                StartPollingJoinedPlayers();
             }
             else
             {
@@ -311,7 +311,7 @@ namespace MiniBridge.AndroidApp.Controls
         /// </summary>
         private async void btnLeaveClick(object sender, EventArgs e)
         {
-            global::Android.App.AlertDialog wait = Tools.GetPleasetWait(Context);
+            global::Android.App.AlertDialog wait = Tools.GetPleaseWait(Context);
             try
             {
                 OnlineClient onlineClient = new OnlineClient();
@@ -374,7 +374,7 @@ namespace MiniBridge.AndroidApp.Controls
                 onlineGameStart.Players[i - 1].Position = i;
             }
 
-            global::Android.App.AlertDialog wait = Tools.GetPleasetWait(Context);
+            global::Android.App.AlertDialog wait = Tools.GetPleaseWait(Context);
 
             try
             {
@@ -410,12 +410,12 @@ namespace MiniBridge.AndroidApp.Controls
             // selection is empty.
             if (_playerScrollView.ChildCount > 0)
             {
-                LinearLayout row2 = (LinearLayout)_playerScrollView.GetChildAt(0);
-                for (int i = 0; i < row2.ChildCount; ++i)
+                LinearLayout list = (LinearLayout)_playerScrollView.GetChildAt(0);
+                for (int i = 0; i < list.ChildCount; ++i)
                 {
-                    if (((CheckBox)((ViewGroup)row2.GetChildAt(i)).GetChildAt(0)).Checked)
+                    if (((CheckBox)((ViewGroup)list.GetChildAt(i)).GetChildAt(0)).Checked)
                     {
-                        ExtraTextView txt = ((ExtraTextView)((ViewGroup)row2.GetChildAt(i)).GetChildAt(1));
+                        ExtraTextView txt = ((ExtraTextView)((ViewGroup)list.GetChildAt(i)).GetChildAt(1));
                         sel.Add(Guid.Parse(txt.CustomData));
                     }
                 }
@@ -568,7 +568,7 @@ namespace MiniBridge.AndroidApp.Controls
         /// Host-side loop, built like the joiner loop: it fetches the joined players every three
         /// seconds until _stopPollingJoinedPlayers is set. An exception ends the loop.
         /// </summary>
-        private async void StartPollingOwnerGameStatus()
+        private async void StartPollingJoinedPlayers()
         {
             try
             {
@@ -587,7 +587,7 @@ namespace MiniBridge.AndroidApp.Controls
                     UpdatePlayerSelectionStatus();
 
                     await Task.Run(() => { Task.Delay(3000).Wait(); });
-                    StartPollingOwnerGameStatus();
+                    StartPollingJoinedPlayers();
                 }
             }
             catch (Exception ex)

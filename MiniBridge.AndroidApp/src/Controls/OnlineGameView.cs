@@ -19,9 +19,9 @@ namespace MiniBridge.AndroidApp.Controls
     {
         public OnlineGameView(Context context, Game game) : base(context, game)
         {
-            OnlineGame sgg = LocalStorage.GetOnlineGame();
-            RemoteGame.OnlineId = sgg.Id;
-            RemoteGame.OwnerToken = sgg.OwnerToken;
+            OnlineGame onlineGame = LocalStorage.GetOnlineGame();
+            RemoteGame.OnlineId = onlineGame.Id;
+            RemoteGame.OwnerToken = onlineGame.OwnerToken;
             RemoteGame.StartWaitForOnlineRound = StartWaitForOnlineRound;
             RemoteGame.EndWaitForOnlineRound = EndWaitForOnlineRound;
             if (!RemoteGame.Hosted) RemoteGame.GetRemoteRound = GetRemoteRound;
@@ -52,7 +52,7 @@ namespace MiniBridge.AndroidApp.Controls
             {
                 if (_pleaseWaitForRemoteRound == null && !RemoteGame.Abandoned)
                 {
-                    _pleaseWaitForRemoteRound = Tools.GetPleasetWait(this.Context, this.Context.Resources.GetString(Resource.String.please_wait_for_next_round_from_online), true, true);
+                    _pleaseWaitForRemoteRound = Tools.GetPleaseWait(this.Context, this.Context.Resources.GetString(Resource.String.please_wait_for_next_round_from_online), true, true);
                     _pleaseWaitForRemoteRound.SetCanceledOnTouchOutside(false);
                     _pleaseWaitForRemoteRound.CancelEvent += BackToMainMenuEvent;
                 }
@@ -79,7 +79,7 @@ namespace MiniBridge.AndroidApp.Controls
                 // Reset here because an earlier poll, or the abort handling, may have left it set.
                 StopOnlinePolling = false;
                 //we need to ask the server for this bid
-                AlertDialog wait = Tools.GetPleasetWait(this.Context, string.Format(this.Context.Resources.GetString(Resource.String.waiting_for_player_0_s_bid_from_online), h.Player.DisplayName), true, true);
+                AlertDialog wait = Tools.GetPleaseWait(this.Context, string.Format(this.Context.Resources.GetString(Resource.String.waiting_for_player_0_s_bid_from_online), h.Player.DisplayName), true, true);
                 wait.SetCanceledOnTouchOutside(false);
                 wait.CancelEvent += BackToMainMenuEvent;
                 Task.Run(() =>
@@ -208,17 +208,17 @@ namespace MiniBridge.AndroidApp.Controls
                     nr.TrumpCard = new Card(nr.TrumpSuite, (CardType)Enum.Parse(typeof(CardType), o["trumpCardType"].Value<string>()));
                 }
                 nr.Hands = new List<Hand>();
-                var scs = o["players"].Values();
+                var serverPlayers = o["players"].Values();
                 // One hand per local player, in game order, so hand indexes match the local player
                 // indexes. Each server player is then matched by Guid, and an unknown Guid throws.
                 foreach (Player item in g.Players) nr.Hands.Add(new Hand() { Player = item });
-                foreach (var pp in scs)
+                foreach (var serverPlayer in serverPlayers)
                 {
-                    Guid pId = Guid.Parse(pp["playerId"].Value<string>());
-                    var rP = nr.Hands.First(x => x.Player.Guid == pId);
-                    rP.Bid = pp["bid"].Value<int?>();
-                    foreach (var h in pp["hand"].Values())
-                        rP.Cards.Add(new Card((CardSuite)Enum.Parse(typeof(CardSuite), h["suite"].ToString()), (CardType)Enum.Parse(typeof(CardType), h["type"].ToString())));
+                    Guid pId = Guid.Parse(serverPlayer["playerId"].Value<string>());
+                    var hand = nr.Hands.First(x => x.Player.Guid == pId);
+                    hand.Bid = serverPlayer["bid"].Value<int?>();
+                    foreach (var card in serverPlayer["hand"].Values())
+                        hand.Cards.Add(new Card((CardSuite)Enum.Parse(typeof(CardSuite), card["suite"].ToString()), (CardType)Enum.Parse(typeof(CardType), card["type"].ToString())));
                 }
                 UpdateBidList(nr);
                 return nr;
@@ -266,7 +266,7 @@ namespace MiniBridge.AndroidApp.Controls
             if (RemoteGame.Hosted)
             {
                 var o = OnlineClient.GetStartRoundObject(g, r);
-                AlertDialog wait = Tools.GetPleasetWait(this.Context, null, true, false);
+                AlertDialog wait = Tools.GetPleaseWait(this.Context, null, true, false);
                 try
                 {
                     var res = await Task.Run(() => { return new OnlineClient().StartRound(RemoteGame.OnlineId, RemoteGame.OwnerToken.Value, o); });

@@ -25,7 +25,7 @@ namespace MiniBridge.AndroidApp.Controls
         public PlayerHandViewPosition ScreenPosition { get; set; }
         public Hand Hand => _hand;
         public bool HumanCardClicked { get; set; }
-        public bool Filipped => _flipped;
+        public bool Flipped => _flipped;
 		public int CardScale { get; set; } = 100;
 
         public PlayerHandView(Context context, Hand hand, PlayerHandViewPosition pos) : base(context)

@@ -261,9 +261,9 @@ namespace MiniBridge.AndroidApp.Controls
                 PlayerHandView.AddView(rScore);
                 ValueAnimator animator = ValueAnimator.OfFloat(0, Tools.GetPixelSize(70));
                 animator.SetDuration(500);
-                animator.Update += (object e, ValueAnimator.AnimatorUpdateEventArgs s) =>
+                animator.Update += (object s, ValueAnimator.AnimatorUpdateEventArgs e) =>
                 {
-                    rScore.SetTextSize(ComplexUnitType.Px, (float)s.Animation.AnimatedValue);
+                    rScore.SetTextSize(ComplexUnitType.Px, (float)e.Animation.AnimatedValue);
                 };
                 animator.Start();
             }

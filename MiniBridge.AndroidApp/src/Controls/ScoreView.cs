@@ -73,7 +73,7 @@ namespace MiniBridge.AndroidApp.Controls
 				// any other subclass makes cp null and throws here.
 				var cp = p as ComputerPlayer;
 
-				// Experts shares the human icon and Master shares the Basic icon; an unlisted type
+				// Advanced shares the human icon and Super shares the Simple icon; an unlisted type
 				// throws rather than showing no icon.
 				switch (cp.Type)
 				{
@@ -158,7 +158,7 @@ namespace MiniBridge.AndroidApp.Controls
 
 			// Ranking is by total points, then by wins on a tie; players tied on both keep their
 			// seating order, since OrderBy is stable.
-			scores = scores.OrderByDescending(X => X.Item2).ThenByDescending(X => X.Item3).ToList();
+			scores = scores.OrderByDescending(x => x.Item2).ThenByDescending(x => x.Item3).ToList();
 
 			foreach (var t in scores)
 			{

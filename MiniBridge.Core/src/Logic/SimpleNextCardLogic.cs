@@ -53,7 +53,7 @@ namespace MiniBridge.Core.Logic
                             }
                             else
                             {
-                                Card highestTrump = r.Board.Where(X => X.Suite == r.TrumpSuite).OrderByDescending(x => x.Type).First();
+                                Card highestTrump = r.Board.Where(x => x.Suite == r.TrumpSuite).OrderByDescending(x => x.Type).First();
                                 // Takes the first trump above the board's highest in hand order,
                                 // not necessarily the lowest such card.
                                 Card myHighestTrump = h.Cards.Where(x => x.Suite == r.TrumpSuite && x.Type > highestTrump.Type).FirstOrDefault();

@@ -33,14 +33,14 @@ namespace MiniBridge.Core.Logic
         /// </summary>
         protected int GetHumanPlayerScore(Hand me, List<Hand> hands)
         {
-            var hands2 = hands.Where(x => x != me);
+            var otherHands = hands.Where(x => x != me);
             // Returns 0 when no other hand is held by a HumanPlayer, even if remote players have
             // score.
-            if(hands2.Count(x => x.Player is HumanPlayer) == 0)
+            if(otherHands.Count(x => x.Player is HumanPlayer) == 0)
             {
                 return 0;
             }
-            return hands2.Where(x => x.Player is HumanPlayer || x.Player is RemotePlayer)
+            return otherHands.Where(x => x.Player is HumanPlayer || x.Player is RemotePlayer)
                 .Sum(x => x.Score);
         }
 

@@ -40,7 +40,7 @@ namespace MiniBridge.Core.Model
         public static Game CreateGame(List<Player> players)
         {
             // One remote player in the list is enough to make the whole game a RemoteGame.
-            var g = players.Any(X => X is RemotePlayer) ? new RemoteGame() : new Game();
+            var g = players.Any(x => x is RemotePlayer) ? new RemoteGame() : new Game();
             g.Players = players;
             g.Rounds = new List<Round>();
 

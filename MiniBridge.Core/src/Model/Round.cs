@@ -81,11 +81,11 @@ namespace MiniBridge.Core.Model
         [XmlIgnore]
         public Action<Hand, int> AfterBidSet { get; set; }
 
-        public bool SetPlayerBid(int playerIndex, int bid, bool skipBidSetACtion = false)
+        public bool SetPlayerBid(int playerIndex, int bid, bool skipBidSetAction = false)
         {
             // The pre-bid hook can be skipped when replaying known bids, for example from a remote
             // source.
-            if(!skipBidSetACtion && PreBidSet != null && !PreBidSet(Hands[playerIndex], bid))
+            if(!skipBidSetAction && PreBidSet != null && !PreBidSet(Hands[playerIndex], bid))
             {
                 return false;
             }
