@@ -16,8 +16,8 @@ namespace MiniBridge.AndroidApp.Controls
         {
             var drawable = new GradientDrawable(GradientDrawable.Orientation.TlBr, new int[]
             {
-                                (int)Color.ParseColor("#C17626"),
-                                (int)Color.ParseColor("#E2B285"),
+                                Color.ParseColor("#C17626"),
+                                Color.ParseColor("#E2B285"),
             });
             drawable.SetCornerRadii(new float[]
             {
@@ -39,8 +39,8 @@ namespace MiniBridge.AndroidApp.Controls
 
             drawable = new GradientDrawable(GradientDrawable.Orientation.TlBr, new int[]
             {
-                (int)Color.ParseColor("#E2B285"),
-                (int)Color.ParseColor("#C17626"),
+                Color.ParseColor("#E2B285"),
+                Color.ParseColor("#C17626"),
             });
             drawable.SetCornerRadii(new float[]
             {

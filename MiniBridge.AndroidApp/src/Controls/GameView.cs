@@ -153,10 +153,7 @@ namespace MiniBridge.AndroidApp.Controls
 			p2.RightMargin = Tools.GetPixelSize(30);
 			p2.TopMargin = Tools.GetPixelSize(10);
 			menu.LayoutParameters = p2;
-
-			// p is reused only so the alignment rule reaches the menu icon's parameters.
-			p = p2;
-			p.AddRule(LayoutRules.AlignParentRight);
+			p2.AddRule(LayoutRules.AlignParentRight);
 
 			((Android.App.Activity)Context).RegisterForContextMenu(menu);
 			menu.Click += async (s, e) =>
@@ -383,7 +380,7 @@ namespace MiniBridge.AndroidApp.Controls
 				{
 					GradientDrawable drawable = new GradientDrawable(
 						GradientDrawable.Orientation.TlBr,
-						new int[] { (int)Color.ParseColor("#CBBF63"), (int)Color.ParseColor("#FAFAF2") });
+						new int[] { Color.ParseColor("#CBBF63"), Color.ParseColor("#FAFAF2") });
 					drawable.SetCornerRadii(new float[] { Tools.GetPixelSize(20), Tools.GetPixelSize(20), Tools.GetPixelSize(20), Tools.GetPixelSize(20), Tools.GetPixelSize(20), Tools.GetPixelSize(20), Tools.GetPixelSize(20), Tools.GetPixelSize(20) });
 					drawable.SetShape(ShapeType.Rectangle);
 					x.PlayerInfoView.Background = drawable;
@@ -496,9 +493,8 @@ namespace MiniBridge.AndroidApp.Controls
 
 		private void PlayerIconAnimationOnRepeat(object sender, Animation.AnimationRepeatEventArgs e)
 		{
-			if (e.Animation is PlayerIconScaleAnimation)
+			if (e.Animation is PlayerIconScaleAnimation a)
 			{
-				var a = (PlayerIconScaleAnimation)e.Animation;
 				// Freeze the repeat counter once the move is made, so the parity checked just
 				// below stays fixed.
 				a.StopRepeatCount = true;

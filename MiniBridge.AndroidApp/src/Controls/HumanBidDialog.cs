@@ -153,12 +153,7 @@ namespace MiniBridge.AndroidApp.Controls
         private async void btnBidClick(object s, EventArgs e)
         {
             var btn = (BidButton)s;
-            var t = new System.Threading.Tasks.Task((() =>
-            {
-                Task.Delay(150).Wait();
-            }));
-            t.Start();
-            await t;
+            await Task.Run(() => Task.Delay(150).Wait());
             OnSelection?.Invoke(this.Round, this.Hand, btn.Bid);
             this.Dismiss();
         }

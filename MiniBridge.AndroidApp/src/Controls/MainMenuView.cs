@@ -197,9 +197,8 @@ namespace MiniBridge.AndroidApp.Controls
                     try
                     {
                         var client = new Core.OnlineClient();
-                        var returnedGame = client.GetGame(og.Id);
-                        await returnedGame;
-                        if (returnedGame.Result != null)
+                        var returnedGame = await client.GetGame(og.Id);
+                        if (returnedGame != null)
                         {
                             var dlg = new Android.App.AlertDialog.Builder(Context)
                             .SetMessage(Resources.GetString(Resource.String.main_menu_start_game_messageBox))
@@ -212,8 +211,7 @@ namespace MiniBridge.AndroidApp.Controls
                                 {
                                     System.Threading.Tasks.Task.Run(() =>
                                     {
-                                        var result = new Core.OnlineClient().AbortGame(og.Id, og.OwnerToken.Value);
-                                        result = null;
+                                        new Core.OnlineClient().AbortGame(og.Id, og.OwnerToken.Value);
                                     });
                                 }
                                 LocalStorage.ClearStoredOnlineGame();
@@ -299,9 +297,8 @@ namespace MiniBridge.AndroidApp.Controls
                 try
                 {
                     var client = new Core.OnlineClient();
-                    var returnedPlayer = client.GetPlayer(op.Id);
-                    await returnedPlayer;
-                    if (returnedPlayer.Result != null)
+                    var returnedPlayer = await client.GetPlayer(op.Id);
+                    if (returnedPlayer != null)
                     {
                         dlg.Dismiss();
                         ShowOnlineGameSelection();
@@ -326,11 +323,10 @@ namespace MiniBridge.AndroidApp.Controls
             try
             {
                 var client = new Core.OnlineClient();
-                var playerId = client.CreatePlayer(nickname);
-                await playerId;
+                var playerId = await client.CreatePlayer(nickname);
                 LocalStorage.StoreOnlinePlayer(new OnlinePlayer()
                 {
-                    Id = playerId.Result,
+                    Id = playerId,
                     Nickname = nickname,
                 });
                 dlg.Dismiss();

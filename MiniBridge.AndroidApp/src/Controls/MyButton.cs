@@ -41,8 +41,8 @@ namespace MiniBridge.AndroidApp.Controls
         {
             var drawable = new Android.Graphics.Drawables.GradientDrawable(Android.Graphics.Drawables.GradientDrawable.Orientation.TlBr, new int[]
             {
-                (int)Color.ParseColor("#C17626"),
-                (int)Color.ParseColor("#E2B285"),
+                Color.ParseColor("#C17626"),
+                Color.ParseColor("#E2B285"),
             });
             // Eight values are four corners, each with an x and y radius.
             drawable.SetCornerRadii(new float[]
@@ -62,8 +62,8 @@ namespace MiniBridge.AndroidApp.Controls
 
             drawable = new Android.Graphics.Drawables.GradientDrawable(Android.Graphics.Drawables.GradientDrawable.Orientation.TlBr, new int[]
             {
-                (int)Color.ParseColor("#E2B285"),
-                (int)Color.ParseColor("#C17626"),
+                Color.ParseColor("#E2B285"),
+                Color.ParseColor("#C17626"),
             });
             drawable.SetCornerRadii(new float[]
             {
@@ -82,8 +82,8 @@ namespace MiniBridge.AndroidApp.Controls
 
             drawable = new Android.Graphics.Drawables.GradientDrawable(Android.Graphics.Drawables.GradientDrawable.Orientation.TlBr, new int[]
             {
-                (int)Color.ParseColor("#FFF7D3"),
-                (int)Color.ParseColor("#FFC877"),
+                Color.ParseColor("#FFF7D3"),
+                Color.ParseColor("#FFC877"),
             });
             drawable.SetCornerRadii(new float[]
             {
@@ -101,8 +101,8 @@ namespace MiniBridge.AndroidApp.Controls
 
             drawable = new Android.Graphics.Drawables.GradientDrawable(Android.Graphics.Drawables.GradientDrawable.Orientation.TlBr, new int[]
             {
-                (int)Color.ParseColor("#666666"),
-                (int)Color.ParseColor("#CCCCCC"),
+                Color.ParseColor("#666666"),
+                Color.ParseColor("#CCCCCC"),
             });
             drawable.SetCornerRadii(new float[]
             {

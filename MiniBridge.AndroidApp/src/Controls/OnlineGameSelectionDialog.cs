@@ -165,9 +165,7 @@ namespace MiniBridge.AndroidApp.Controls
                 OnlinePlayer onlinePlayer = LocalStorage.GetOnlinePlayer();
                 // Tag is boxed, so it is checked for null before the cast to int.
                 GameLength gameLength = hostGameBtn.Tag != null && (int)hostGameBtn.Tag == ShortGameButtonTag ? GameLength.Short : GameLength.Normal;
-                Task<OnlineGame> createTask = new OnlineClient().CreateGame(onlinePlayer.Id, gameLength);
-                await createTask;
-                var onlineGame = createTask.Result;
+                var onlineGame = await new OnlineClient().CreateGame(onlinePlayer.Id, gameLength);
                 // The owner nickname is set locally from the stored player before the game is
                 // saved.
                 onlineGame.OwnerNickname = onlinePlayer.Nickname;

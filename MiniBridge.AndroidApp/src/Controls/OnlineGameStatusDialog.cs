@@ -26,7 +26,7 @@ namespace MiniBridge.AndroidApp.Controls
         private OnlineGame _onlineGame;
 
         private ScrollView _playerScrollView;
-        private View _loadingImage;
+        private ImageView _loadingImage;
 
         private TextView _playerSelectionStatus;
 
@@ -69,7 +69,7 @@ namespace MiniBridge.AndroidApp.Controls
         {
             ExtraTextView textView = new ExtraTextView(Context);
             textView.SetTextColor(Color.White);
-            textView.SetTextSize(ComplexUnitType.Px, (float)Tools.GetPixelSize(50));
+            textView.SetTextSize(ComplexUnitType.Px, Tools.GetPixelSize(50));
             return textView;
         }
 
@@ -160,7 +160,7 @@ namespace MiniBridge.AndroidApp.Controls
 
                 _loadingImage = new ImageView(Context);
                 _loadingImage.Alpha = 0f;
-                ((ImageView)_loadingImage).SetImageResource(Resource.Drawable.progress_large_material);
+                _loadingImage.SetImageResource(Resource.Drawable.progress_large_material);
                 RelativeLayout.LayoutParams rp = new RelativeLayout.LayoutParams(Tools.GetPixelSize(60), Tools.GetPixelSize(60));
                 _loadingImage.LayoutParameters = rp;
                 rp.MarginEnd = Tools.GetPixelSize(20);
@@ -246,7 +246,7 @@ namespace MiniBridge.AndroidApp.Controls
 
                 _loadingImage = new ImageView(Context);
                 _loadingImage.Alpha = 0f;
-                ((ImageView)_loadingImage).SetImageResource(Resource.Drawable.progress_large_material);
+                _loadingImage.SetImageResource(Resource.Drawable.progress_large_material);
                 rp = new RelativeLayout.LayoutParams(Tools.GetPixelSize(60), Tools.GetPixelSize(60));
                 rp.AddRule(LayoutRules.CenterInParent);
                 _loadingImage.LayoutParameters = rp;

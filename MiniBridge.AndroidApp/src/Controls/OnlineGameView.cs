@@ -186,11 +186,7 @@ namespace MiniBridge.AndroidApp.Controls
             OnlinePlayer lp = LocalStorage.GetOnlinePlayer();
             // Waits synchronously on .Result, so this must not be called on the UI thread. Only
             // background threads call it here.
-            var res = Task.Run(async () =>
-            {
-                RoundInfoResult r = await new OnlineClient().RoundInfo(RemoteGame.OnlineId, lp.Id, roundIndex);
-                return r;
-            }).Result;
+            var res = Task.Run(() => new OnlineClient().RoundInfo(RemoteGame.OnlineId, lp.Id, roundIndex)).Result;
 
             if (res.Status == RoundInfoResultEnum.Ok)
             {

@@ -60,9 +60,9 @@ namespace MiniBridge.AndroidApp.Controls
             this._flipped = flipped;
             for (int i = 0; i < ChildCount; i++)
             {
-                if (GetChildAt(i) is CardView)
+                if (GetChildAt(i) is CardView cardView)
                 {
-                    ((CardView)GetChildAt(i)).SetFlipped(flipped);
+                    cardView.SetFlipped(flipped);
                 }
             }
             Refresh();
@@ -81,9 +81,9 @@ namespace MiniBridge.AndroidApp.Controls
             var cardViews = new System.Collections.Generic.List<CardView>();
             for (int i = 0; i < ChildCount; i++)
             {
-                if (GetChildAt(i) is CardView)
+                if (GetChildAt(i) is CardView cardView)
                 {
-                    cardViews.Add((CardView)GetChildAt(i));
+                    cardViews.Add(cardView);
                 }
             }
             cardViews.ForEach(x => x.Alpha = 0);
@@ -110,9 +110,9 @@ namespace MiniBridge.AndroidApp.Controls
 
             for (int i = 0; i < ChildCount; i++)
             {
-                if (GetChildAt(i) is CardView)
+                if (GetChildAt(i) is CardView cardView)
                 {
-                    childs.Add((CardView)GetChildAt(i));
+                    childs.Add(cardView);
                 }
             }
 
@@ -230,9 +230,8 @@ namespace MiniBridge.AndroidApp.Controls
 
             for (int i = 0; i < ChildCount; i++)
             {
-                if (GetChildAt(i) is CardView)
+                if (GetChildAt(i) is CardView card)
                 {
-					var card = (CardView)GetChildAt(i);
                     if(card.Card == c)
                     {
                         GameView.ScaleAnimation(card, 1, 1.1f, ani =>
@@ -255,9 +254,8 @@ namespace MiniBridge.AndroidApp.Controls
 
 			for (int i = 0; i < ChildCount; i++)
 			{
-				if (GetChildAt(i) is CardView)
+				if (GetChildAt(i) is CardView card)
 				{
-					var card = (CardView)GetChildAt(i);
                     card.ClearAnimation();
 				}
 			}

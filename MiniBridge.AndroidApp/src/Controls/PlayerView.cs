@@ -98,8 +98,8 @@ namespace MiniBridge.AndroidApp.Controls
 
             var shape = new GradientDrawable(GradientDrawable.Orientation.TlBr, new int[]
             {
-                (int)Android.Graphics.Color.ParseColor("#2BB1FF"),
-                (int)Android.Graphics.Color.ParseColor("#9EFFFB")
+                Android.Graphics.Color.ParseColor("#2BB1FF"),
+                Android.Graphics.Color.ParseColor("#9EFFFB")
             });
             shape.SetCornerRadii(new float[] { Tools.GetPixelSize(RoundCornerSize) ,Tools.GetPixelSize(RoundCornerSize),
                                             Tools.GetPixelSize(RoundCornerSize) , Tools.GetPixelSize(RoundCornerSize),

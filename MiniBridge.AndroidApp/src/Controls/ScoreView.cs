@@ -56,8 +56,6 @@ namespace MiniBridge.AndroidApp.Controls
 			var img = new ImageView(Context);
 			panel.AddView(img);
 			img.SetPadding(Tools.GetPixelSize(4), Tools.GetPixelSize(4), Tools.GetPixelSize(4), Tools.GetPixelSize(4));
-			// This value is not read anywhere below.
-			LinearLayout.LayoutParams ln = (LinearLayout.LayoutParams)img.LayoutParameters;
 
 			if (p is HumanPlayer)
 			{
