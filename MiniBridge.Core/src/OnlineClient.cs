@@ -58,9 +58,8 @@ namespace MiniBridge.Core
                     case 405: return ClearNoScoreRoundResult.ThereIsScore;
                     case 406: return ClearNoScoreRoundResult.NotAllHandsAreEmpty;
                     case 407: return ClearNoScoreRoundResult.NewAlreadyRoundStarted;
-                    // 415 and 416 mean aborted and finished in every call that checks them.
-                    case 415: return ClearNoScoreRoundResult.GameAborted;
-                    case 416: return ClearNoScoreRoundResult.GameFinished;
+                    case ReplyBase.AbortedGameStatusCode: return ClearNoScoreRoundResult.GameAborted;
+                    case ReplyBase.FinishedGameStatusCode: return ClearNoScoreRoundResult.GameFinished;
                     default: return ClearNoScoreRoundResult.Unknown;
                 }
             }
@@ -84,8 +83,8 @@ namespace MiniBridge.Core
                     case 403: return CleanupBoardResultEnum.Forbidden;
                     case 404: return CleanupBoardResultEnum.NotFound;
                     case 405: return CleanupBoardResultEnum.BoardNotFull;
-                    case 415: return CleanupBoardResultEnum.GameAborted;
-                    case 416: return CleanupBoardResultEnum.GameFinished;
+                    case ReplyBase.AbortedGameStatusCode: return CleanupBoardResultEnum.GameAborted;
+                    case ReplyBase.FinishedGameStatusCode: return CleanupBoardResultEnum.GameFinished;
                     default: return CleanupBoardResultEnum.Unknown;
                 }
             }
@@ -114,8 +113,8 @@ namespace MiniBridge.Core
                     case 408: return PutCardRequestResultEnum.BidNotFinished;
                     case 406: return PutCardRequestResultEnum.NotYourTurn;
                     case 407: return PutCardRequestResultEnum.InvalidCard;
-                    case 415: return PutCardRequestResultEnum.GameAborted;
-                    case 416: return PutCardRequestResultEnum.GameFinished;
+                    case ReplyBase.AbortedGameStatusCode: return PutCardRequestResultEnum.GameAborted;
+                    case ReplyBase.FinishedGameStatusCode: return PutCardRequestResultEnum.GameFinished;
                     default: return PutCardRequestResultEnum.Unknown;
                 }
             }
@@ -141,8 +140,8 @@ namespace MiniBridge.Core
                     case 406: return BidRequestResultEnum.NotYourTurn;
                     case 407: return BidRequestResultEnum.BidNotAllowed;
                     case 405: return BidRequestResultEnum.BidAlreadyExists;
-                    case 415: return BidRequestResultEnum.GameAborted;
-                    case 416: return BidRequestResultEnum.GameFinished;
+                    case ReplyBase.AbortedGameStatusCode: return BidRequestResultEnum.GameAborted;
+                    case ReplyBase.FinishedGameStatusCode: return BidRequestResultEnum.GameFinished;
                     default: return BidRequestResultEnum.Unknown;
                 }
             }
@@ -172,8 +171,8 @@ namespace MiniBridge.Core
                             break;
                         case 403: r.Status = RoundInfoResultEnum.Forbidden; break;
                         case 404: r.Status = RoundInfoResultEnum.NotFound; break;
-                        case 415: r.Status = RoundInfoResultEnum.GameAborted; break;
-                        case 416: r.Status = RoundInfoResultEnum.GameFinished; break;
+                        case ReplyBase.AbortedGameStatusCode: r.Status = RoundInfoResultEnum.GameAborted; break;
+                        case ReplyBase.FinishedGameStatusCode: r.Status = RoundInfoResultEnum.GameFinished; break;
                         default: r.Status = RoundInfoResultEnum.Unknown; break;
                     }
                     return r;
@@ -234,10 +233,10 @@ namespace MiniBridge.Core
                         case 201://not started yet
                             r.Status = GameStatusResultEnum.NotStarted;
                             break;
-                        case 415:
+                        case ReplyBase.AbortedGameStatusCode:
                             r.Status = GameStatusResultEnum.Aborted;
                             break;
-                        case 416:
+                        case ReplyBase.FinishedGameStatusCode:
                             r.Status = GameStatusResultEnum.Finished;
                             break;
                         case 417:

@@ -131,7 +131,7 @@ namespace MiniBridge.AndroidApp.Controls
 		private View SetupRoundStageView(Round r)
 		{
 			var rl = new RelativeLayout(Context)
-			{ LayoutParameters = new LinearLayout.LayoutParams(-1, -2) };
+			{ LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent) };
 
 			_topPanelText = new MyTextView(Context);
 			_topPanelText.SetTextSize(Android.Util.ComplexUnitType.Px, Tools.GetPixelSize(48));
@@ -140,7 +140,7 @@ namespace MiniBridge.AndroidApp.Controls
 			_topPanelText.SetPadding(Tools.GetPixelSize(10), Tools.GetPixelSize(10), Tools.GetPixelSize(10), Tools.GetPixelSize(10));
 
 			RelativeLayout.LayoutParams p = new RelativeLayout.LayoutParams(
-				-2, -2);
+				ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
 			_topPanelText.LayoutParameters = p;
 			p.AddRule(LayoutRules.CenterInParent);
 
@@ -178,7 +178,7 @@ namespace MiniBridge.AndroidApp.Controls
 		{
 			var ll = new LinearLayout(Context)
 			{
-				LayoutParameters = new ViewGroup.LayoutParams(-1, -2),
+				LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent),
 				Orientation = Orientation.Vertical
 			};
 
@@ -191,7 +191,7 @@ namespace MiniBridge.AndroidApp.Controls
 			trumpTitle.SetTextSize(Android.Util.ComplexUnitType.Px, Tools.GetPixelSize(38));
 			trumpTitle.SetTypeface(null, TypefaceStyle.Bold);
 			trumpTitle.Gravity = GravityFlags.Center;
-			trumpTitle.LayoutParameters = new LinearLayout.LayoutParams(-1, -2) { Gravity = GravityFlags.Center };
+			trumpTitle.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent) { Gravity = GravityFlags.Center };
 
 			View v = null;
 			var c = new CardView(Context) { Scale = 110 };
@@ -207,7 +207,7 @@ namespace MiniBridge.AndroidApp.Controls
 				var iv = new ImageView(Context);
 				// With no trump card to show, the suit icon is 2/3 of a card's height and uses the
 				// card's margins, so the layout keeps its size.
-				var p = new RelativeLayout.LayoutParams(-2, Convert.ToInt32(c.CalculatedHeight / 1.5));
+				var p = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, Convert.ToInt32(c.CalculatedHeight / 1.5));
 				p.MarginStart = c.Margin;
 				p.MarginEnd = c.Margin;
 				p.TopMargin = c.Margin;
@@ -249,7 +249,7 @@ namespace MiniBridge.AndroidApp.Controls
 
 			_middleLayout = new LinearLayout(Context) { Orientation = Orientation.Horizontal };
 			_middleLayout.LayoutDirection = Android.Views.LayoutDirection.Ltr;
-			_middleLayout.LayoutParameters = new LinearLayout.LayoutParams(-1, -1) { Weight = 1 };
+			_middleLayout.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent) { Weight = 1 };
 
 			if (Game.Rounds.Count > 0)
 			{
@@ -268,11 +268,11 @@ namespace MiniBridge.AndroidApp.Controls
 				InitPlayerViews(r, out bottom, out left, out top, out right);
 
 				_middleCenterLayout = new LinearLayout(Context) { Orientation = Orientation.Vertical };
-				_middleCenterLayout.LayoutParameters = new LinearLayout.LayoutParams(-1, -1) { Weight = 1, Gravity = GravityFlags.CenterVertical };
+				_middleCenterLayout.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent) { Weight = 1, Gravity = GravityFlags.CenterVertical };
 
 				_centerTopPlaceHolder = new LinearLayout(Context)
 				{
-					LayoutParameters = new LinearLayout.LayoutParams(-1, -2),
+					LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent),
 					LayoutDirection = Android.Views.LayoutDirection.Rtl
 				};
 
@@ -286,11 +286,11 @@ namespace MiniBridge.AndroidApp.Controls
 				BidView.UpdateView();
 
 				_boardView = new BoardView(Context, r, GetScreenPosition);
-				_boardView.LayoutParameters = new LinearLayout.LayoutParams(-1, -1) { Weight = 1, Gravity = GravityFlags.CenterVertical };
+				_boardView.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent) { Weight = 1, Gravity = GravityFlags.CenterVertical };
 				_middleCenterLayout.AddView(_boardView);
 
 
-				_centerBottomPlaceHolder = new RelativeLayout(Context) { LayoutParameters = new LinearLayout.LayoutParams(-1, Tools.GetPixelSize(120)) };
+				_centerBottomPlaceHolder = new RelativeLayout(Context) { LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, Tools.GetPixelSize(120)) };
 				_middleCenterLayout.AddView(_centerBottomPlaceHolder);
 
 				//set the horizontal orientation of the player views
@@ -337,7 +337,7 @@ namespace MiniBridge.AndroidApp.Controls
 			// the others follow clockwise as left, top, right.
 			bottom = new PlayerView(Context, round.Hands[LocalPlayerIndex], PlayerHandViewPosition.Bottom)
 			{ CardScale = 115 };
-			bottom.LayoutParameters = new LinearLayout.LayoutParams(-1, -2)
+			bottom.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent)
 			{ Gravity = GravityFlags.Center, BottomMargin = Tools.GetPixelSize(25) };
 			bottom.OnCardClick = PlayerHandCardClick;
 			PlayerViews.Add(bottom);
@@ -345,19 +345,19 @@ namespace MiniBridge.AndroidApp.Controls
 
 			left = new PlayerView(Context, round.Hands[GetNextIndex(LocalPlayerIndex + 1)], PlayerHandViewPosition.Left)
 			{ CardScale = cardScale };
-			left.LayoutParameters = new LinearLayout.LayoutParams(-2, -2)
+			left.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent)
 			{ Gravity = GravityFlags.CenterVertical };
 			PlayerViews.Add(left);
 
 			top = new PlayerView(Context, round.Hands[GetNextIndex(LocalPlayerIndex + 2)], PlayerHandViewPosition.Top)
 			{ CardScale = cardScale };
-			top.LayoutParameters = new LinearLayout.LayoutParams(-1, -2)
+			top.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent)
 			{ Gravity = GravityFlags.Center };
 			PlayerViews.Add(top);
 
 			right = new PlayerView(Context, round.Hands[GetNextIndex(LocalPlayerIndex + 3)], PlayerHandViewPosition.Right)
 			{ CardScale = cardScale };
-			right.LayoutParameters = new LinearLayout.LayoutParams(-2, -2)
+			right.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent)
 			{ Gravity = GravityFlags.CenterVertical };
 			right.SetGravity(GravityFlags.Right | GravityFlags.CenterVertical);
 			PlayerViews.Add(right);
@@ -428,7 +428,7 @@ namespace MiniBridge.AndroidApp.Controls
 					a.RepeatMode = RepeatMode.Reverse;
 					// A repeat count of -1 loops the pulse until a card is played and
 					// PlayerIconAnimationOnRepeat ends it.
-					a.RepeatCount = -1;
+					a.RepeatCount = Animation.Infinite;
 				});
 
 				var hp = pv.PlayerHandView.Hand.Player as HumanPlayer;
@@ -448,7 +448,7 @@ namespace MiniBridge.AndroidApp.Controls
 				{
 					a.Duration = 400;
 					a.RepeatMode = RepeatMode.Reverse;
-					a.RepeatCount = -1;
+					a.RepeatCount = Animation.Infinite;
 				});
 				await ComputerMove(r, hand, anim);
 			}
@@ -525,7 +525,7 @@ namespace MiniBridge.AndroidApp.Controls
 			tv.SetTextSize(Android.Util.ComplexUnitType.Px, Tools.GetPixelSizeHorizontal(44));
 			tv.Alpha = 0;
 			RelativeLayout.LayoutParams p = new RelativeLayout.LayoutParams(
-				Tools.GetPixelSizeHorizontal(420), -2);
+				Tools.GetPixelSizeHorizontal(420), ViewGroup.LayoutParams.WrapContent);
 			tv.LayoutParameters = p;
 			p.AddRule(LayoutRules.CenterInParent);
 			tv.Animate().Alpha(1).SetDuration(700);

@@ -46,7 +46,7 @@ namespace MiniBridge.AndroidApp.Controls
             {
                 Orientation = Orientation.Vertical
             };
-            AddContentView(ll, new ViewGroup.LayoutParams(-1, -1));
+            AddContentView(ll, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
 
             SetTitle(Context.Resources.GetString(Resource.String.title_choose_bid));
 

@@ -511,7 +511,7 @@ namespace MiniBridge.AndroidApp.Controls
             try
             {
                 _loadingImage.Alpha = 1f;
-                _loadingImage.StartAnimation(new Android.Views.Animations.RotateAnimation(0f, 360f, Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f) { RepeatCount = -1, Duration = 1000 });
+                _loadingImage.StartAnimation(new Android.Views.Animations.RotateAnimation(0f, 360f, Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f) { RepeatCount = Animation.Infinite, Duration = 1000 });
                 _txtGameStatus.Visibility = ViewStates.Gone;
                 OnlineClient client = new OnlineClient();
                 GameStatusResult res = await client.GameStatus(_onlineGame.Id, LocalStorage.GetOnlinePlayer().Id);
@@ -573,7 +573,7 @@ namespace MiniBridge.AndroidApp.Controls
             try
             {
                 _loadingImage.Alpha = 1f;
-                _loadingImage.StartAnimation(new Android.Views.Animations.RotateAnimation(0f, 360f, Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f) { RepeatCount = -1, Duration = 1000 });
+                _loadingImage.StartAnimation(new Android.Views.Animations.RotateAnimation(0f, 360f, Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f) { RepeatCount = Animation.Infinite, Duration = 1000 });
                 OnlineClient client = new OnlineClient();
                 List<JoinedOnlinePlayer> players = await client.GetJoinedPlayers(_onlineGame.Id, _onlineGame.OwnerToken.Value);
                 // This check drops a response that arrives after Dismiss, so views are not updated

@@ -148,7 +148,7 @@ namespace MiniBridge.AndroidApp.Controls
                                 //when there is 8 cards in a row
                                 if(ChildCount > 6)
                                 {
-                                    LayoutParameters = new LinearLayout.LayoutParams(-2, view.CalculatedHeight + Tools.GetPixelSize(Convert.ToInt32(80.0 * (CardScale / 100d))));
+                                    LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, view.CalculatedHeight + Tools.GetPixelSize(Convert.ToInt32(80.0 * (CardScale / 100d))));
                                     layoutP.TopMargin = Tools.GetPixelSize(Convert.ToInt32(Math.Round(80.0 * (CardScale / 100d))));
                                     // This very large negative margin moves the eighth card back
                                     // to the start of the row.
@@ -237,7 +237,7 @@ namespace MiniBridge.AndroidApp.Controls
                         GameView.ScaleAnimation(card, 1, 1.1f, ani =>
                         {
                             ani.Duration = 400;
-                            ani.RepeatCount = -1;
+                            ani.RepeatCount = Animation.Infinite;
                             ani.RepeatMode = RepeatMode.Reverse;
                         });
                     }

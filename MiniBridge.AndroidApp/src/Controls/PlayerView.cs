@@ -47,7 +47,7 @@ namespace MiniBridge.AndroidApp.Controls
             var result = new MyTextView(Context);
             result.SetTextSize(ComplexUnitType.Px, Tools.GetPixelSize(40));
             result.SetPadding(Tools.DpToPx(SmallPadding), Tools.DpToPx(SmallPadding), Tools.DpToPx(SmallPadding), Tools.DpToPx(SmallPadding));
-            result.LayoutParameters = new LayoutParams(-2, -2) { Gravity = GravityFlags.Center, Weight = 1 };
+            result.LayoutParameters = new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent) { Gravity = GravityFlags.Center, Weight = 1 };
             return result;
         }
 
@@ -57,7 +57,7 @@ namespace MiniBridge.AndroidApp.Controls
         /// </summary>
         View BuildPlayerInfoView()
         {
-            var result = new LinearLayout(Context) { LayoutParameters = new LayoutParams(-2, -2) { Gravity = GravityFlags.Center } };
+            var result = new LinearLayout(Context) { LayoutParameters = new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent) { Gravity = GravityFlags.Center } };
             result.Orientation = Orientation.Vertical;
             ((LayoutParams)result.LayoutParameters).SetMargins(Tools.GetPixelSize(Padding), Tools.GetPixelSize(Padding), Tools.GetPixelSize(Padding), Tools.GetPixelSize(Padding));
 
@@ -184,22 +184,21 @@ namespace MiniBridge.AndroidApp.Controls
             {
                 AddView(PlayerInfoView);
             }
-            // -1 is MATCH_PARENT, so top and bottom hands fill the height and side hands are fixed
-            // at 530.
-            int handHeight = -1;
+            // Top and bottom hands fill the height; side hands are fixed at 530.
+            int handHeight = ViewGroup.LayoutParams.MatchParent;
             if (position == PlayerHandViewPosition.Left || position == PlayerHandViewPosition.Right)
             {
                 handHeight = Tools.GetPixelSize(530);
             }
 
-            var layout = new LinearLayout(Context) { LayoutParameters = new LinearLayout.LayoutParams(-1, -1) };
+            var layout = new LinearLayout(Context) { LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent) };
             layout.Orientation = Orientation.Horizontal;
             AddView(layout);
             // Weighted spacers on both sides center the hand in the row.
-            layout.AddView(new LinearLayout(Context) { LayoutParameters = new LinearLayout.LayoutParams(-1, -1, 1f)});
-            PlayerHandView.LayoutParameters = new LinearLayout.LayoutParams(-2, handHeight);
+            layout.AddView(new LinearLayout(Context) { LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent, 1f)});
+            PlayerHandView.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, handHeight);
             layout.AddView(PlayerHandView);
-            layout.AddView(new LinearLayout(Context) { LayoutParameters = new LinearLayout.LayoutParams(-1, -1, 1f)});
+            layout.AddView(new LinearLayout(Context) { LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent, 1f)});
             if (position == PlayerHandViewPosition.Bottom)
             {
                 AddView(PlayerInfoView);
@@ -253,7 +252,7 @@ namespace MiniBridge.AndroidApp.Controls
             if (roundScore > 0)
             {
                 var rScore = new MyTextView(Context);
-                rScore.LayoutParameters = new LayoutParams(-1, -1) { Gravity = GravityFlags.Center };
+                rScore.LayoutParameters = new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent) { Gravity = GravityFlags.Center };
                 rScore.TextAlignment = TextAlignment.Center;
                 rScore.Text = "+" + roundScore.ToString();
                 // The hand view's cards are removed here; Refresh on PlayerHandView rebuilds them.

@@ -25,7 +25,7 @@ namespace MiniBridge.AndroidApp.Controls
             scroll.SetBackgroundColor(Color.Black);
             // The scroll pane is given a fixed size, so long rules scroll inside it.
             AddContentView(scroll, new ViewGroup.LayoutParams(Tools.GetPixelSize(1000), Tools.GetPixelSize(1500)));
-            var text = new MyTextView(Context) { LayoutParameters = new ViewGroup.LayoutParams(-1, -2) };
+            var text = new MyTextView(Context) { LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent) };
             text.SetTextColor(Color.White);
             text.SetTextSize(Android.Util.ComplexUnitType.Px, Tools.GetPixelSize(40));
             scroll.AddView(text);
