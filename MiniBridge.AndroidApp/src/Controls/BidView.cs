@@ -18,9 +18,9 @@ namespace MiniBridge.AndroidApp.Controls
 		/// </summary>
 		private Round Round { get; }
 
-		public BidView(Context context, Round g) : base(context)
+		public BidView(Context context, Round round) : base(context)
 		{
-			Round = g;
+			Round = round;
 
 			Orientation = Orientation.Vertical;
 			int padding = Tools.GetPixelSize(10);

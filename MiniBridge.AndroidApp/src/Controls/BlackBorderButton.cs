@@ -32,10 +32,10 @@ namespace MiniBridge.AndroidApp.Controls
             });
             drawable.SetShape(ShapeType.Rectangle);
             drawable.SetStroke(Tools.GetPixelSize(3), Color.Black);
-            this.DefaultBackGround = drawable;
+            this.DefaultBackground = drawable;
             // Must be set again here because the base constructor already applied its own default
             // background.
-            this.Background = this.DefaultBackGround;
+            this.Background = this.DefaultBackground;
 
             drawable = new GradientDrawable(GradientDrawable.Orientation.TlBr, new int[]
             {

@@ -14,7 +14,7 @@ namespace MiniBridge.AndroidApp.Controls
     {
         private Android.Graphics.Drawables.Drawable? _beforeClick;
 
-        public Android.Graphics.Drawables.Drawable DefaultBackGround { get; set; } = null!;
+        public Android.Graphics.Drawables.Drawable DefaultBackground { get; set; } = null!;
 
         public Android.Graphics.Drawables.Drawable ClickBackground { get; set; } = null!;
 
@@ -27,9 +27,9 @@ namespace MiniBridge.AndroidApp.Controls
         {
             this.SetTextColor(Color.Black);
             // Styles must exist before the default background is assigned below; subclasses that
-            // replace DefaultBackGround must also set Background again themselves.
+            // replace DefaultBackground must also set Background again themselves.
             this.CreateStyle();
-            this.Background = DefaultBackGround;
+            this.Background = DefaultBackground;
             this.Click += MyButton_Click;
         }
 
@@ -58,7 +58,7 @@ namespace MiniBridge.AndroidApp.Controls
             });
             drawable.SetShape(Android.Graphics.Drawables.ShapeType.Rectangle);
             drawable.SetStroke(Tools.GetPixelSize(3), Color.Silver);
-            this.DefaultBackGround = drawable;
+            this.DefaultBackground = drawable;
 
             drawable = new Android.Graphics.Drawables.GradientDrawable(Android.Graphics.Drawables.GradientDrawable.Orientation.TlBr, new int[]
             {
@@ -140,7 +140,7 @@ namespace MiniBridge.AndroidApp.Controls
                 base.Enabled = value;
                 if (value == true)
                 {
-                    this.Background = this.DefaultBackGround;
+                    this.Background = this.DefaultBackground;
                 }
                 else
                 {

@@ -268,13 +268,13 @@ namespace MiniBridge.Core.Model
             // off-suit cards never win.
             if (Board.Any(x => x.Suite == TrumpSuite))
             {
-                var j = Board.Where(x => x.Suite == TrumpSuite).OrderByDescending(x => x.Type).First();
-                pos = Board.IndexOf(j);
+                var winningCard = Board.Where(x => x.Suite == TrumpSuite).OrderByDescending(x => x.Type).First();
+                pos = Board.IndexOf(winningCard);
             }
             else
             {
-                var j = Board.Where(x => x.Suite == Board[0].Suite).OrderByDescending(x => x.Type).First();
-                pos = Board.IndexOf(j);
+                var winningCard = Board.Where(x => x.Suite == Board[0].Suite).OrderByDescending(x => x.Type).First();
+                pos = Board.IndexOf(winningCard);
             }
 
             // pos is a position in play order, so it must be mapped through the current start to
