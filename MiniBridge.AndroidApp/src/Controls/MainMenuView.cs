@@ -265,15 +265,15 @@ namespace MiniBridge.AndroidApp.Controls
                 }
             }
 
-            var dlg2 = new CreateOnlineNicknameDialog(Context);
-            dlg2.NicknameSelected += OnlineNickNameSelected;
+            var nicknameDialog = new CreateOnlineNicknameDialog(Context);
+            nicknameDialog.NicknameSelected += OnlineNickNameSelected;
 
             if (op != null)
             {
-                dlg2.SetNickName(op.Nickname);
+                nicknameDialog.SetNickName(op.Nickname);
             }
 
-            dlg2.Show();
+            nicknameDialog.Show();
         }
 
         private void ShowOnlineGameSelection()

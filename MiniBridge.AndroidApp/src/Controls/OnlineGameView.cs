@@ -151,22 +151,22 @@ namespace MiniBridge.AndroidApp.Controls
         {
             // Reports the cleared trick and its winner to the server before the local trick logic
             // runs. An abort or finish stops here, so the base trick handling is skipped.
-            var crr = new OnlineClient().CleanupBoard(this.RemoteGame.OnlineId, this.Game.Players[0].Guid, this.Game.Rounds.Count, h.Player.Guid);
-            if (crr == CleanupBoardResultEnum.GameAborted)
+            var cleanupResult = new OnlineClient().CleanupBoard(this.RemoteGame.OnlineId, this.Game.Players[0].Guid, this.Game.Rounds.Count, h.Player.Guid);
+            if (cleanupResult == CleanupBoardResultEnum.GameAborted)
             {
                 IsGameAbortedFinished(new GameAbortedReply());
                 return;
             }
-            else if (crr == CleanupBoardResultEnum.GameFinished)
+            else if (cleanupResult == CleanupBoardResultEnum.GameFinished)
             {
                 IsGameAbortedFinished(new GameFinishedReply());
                 return;
             }
-            else if (crr != CleanupBoardResultEnum.Ok)
+            else if (cleanupResult != CleanupBoardResultEnum.Ok)
             {
                 // Any result other than Ok shows the raw status and returns to the menu
                 // when dismissed. base.OnTrick still runs afterwards.
-                var al = Tools.ShowAlert(this.Context, "Cleanupboard - " + crr.ToString());
+                var al = Tools.ShowAlert(this.Context, "Cleanupboard - " + cleanupResult.ToString());
                 al.DismissEvent += this.BackToMainMenuEvent;
             }
             base.OnTrick(winnerIndex, r, h);

@@ -106,19 +106,19 @@ namespace MiniBridge.AndroidApp.Controls
         /// </summary>
         void UpdateView(Hand h)
         {
-            var childs = new System.Collections.Generic.List<CardView>();
+            var cardViews = new System.Collections.Generic.List<CardView>();
 
             for (int i = 0; i < ChildCount; i++)
             {
                 if (GetChildAt(i) is CardView cardView)
                 {
-                    childs.Add(cardView);
+                    cardViews.Add(cardView);
                 }
             }
 
             foreach (var card in h.Cards)
             {
-                if (!childs.Any(x => x.Card == card))
+                if (!cardViews.Any(x => x.Card == card))
                 {
                     var view = new CardView(Context) { Card = card, Scale = CardScale };
                     view.SetFlipped(_flipped);
@@ -175,11 +175,11 @@ namespace MiniBridge.AndroidApp.Controls
             }
             // Runs backwards over the views found before the adds; views fade to invisible but
             // keep their place in the layout.
-            for (int i = childs.Count - 1; i >= 0; i--)
+            for (int i = cardViews.Count - 1; i >= 0; i--)
             {
-                if (!h.Cards.Any(x => x == childs[i].Card))
+                if (!h.Cards.Any(x => x == cardViews[i].Card))
                 {
-                    var view = childs[i];
+                    var view = cardViews[i];
                     view.Animate().Alpha(0).SetDuration(350).WithEndAction(new Java.Lang.Runnable(() =>
                     {
                         view.Visibility = ViewStates.Invisible;
@@ -189,10 +189,10 @@ namespace MiniBridge.AndroidApp.Controls
 
             // With no earlier cards the minimum height is taken from a sample Ace of Clubs, so the
             // hand keeps its height even when empty.
-            if (childs.Count == 0)
+            if (cardViews.Count == 0)
             {
-                var size = new CardView(Context) { Card = new Card(CardSuite.Clubs, CardType.Ace), Scale = CardScale };
-                this.SetMinimumHeight(size.CalculatedHeight + Tools.GetPixelSize(5));
+                var sampleCard = new CardView(Context) { Card = new Card(CardSuite.Clubs, CardType.Ace), Scale = CardScale };
+                this.SetMinimumHeight(sampleCard.CalculatedHeight + Tools.GetPixelSize(5));
             }
         }
 
